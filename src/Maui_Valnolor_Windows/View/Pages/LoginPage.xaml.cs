@@ -3,9 +3,6 @@ using Maui_Valnolor_Windows.Models.ReturnModel;
 using Maui_Valnolor_Windows.Repository;
 using Maui_Valnolor_Windows.Utils;
 using Microsoft.Maui.Controls;
-using CommunityToolkit.Maui.Core;
-using Maui_Valnolor_Windows.ViewModel.DashboardViewModel;
-using Maui_Valnolor_Windows.View.Components;
 using System.Diagnostics;
 using System.Windows.Input;
 

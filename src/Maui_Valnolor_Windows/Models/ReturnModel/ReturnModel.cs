@@ -1,0 +1,6 @@
+namespace Maui_Valnolor_Windows.Models.ReturnModel;
+
+public class ReturnModel<T>
+{
+    public T Data { get; set; }
+}
