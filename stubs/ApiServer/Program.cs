@@ -1,6 +1,6 @@
 // Stand-in for the app's API server: WireSock's MSI info by type, the login check and the WireSock installer.
 // Its values come from appsettings.json, and each can be overridden on the command line (--Msi:core:version_code=148).
-var app = WebApplication.Create(args);
+var app = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ContentRootPath = AppContext.BaseDirectory }).Build();
 
 app.MapGet("api/msi/{type}", (string type, IConfiguration config) =>
 {
