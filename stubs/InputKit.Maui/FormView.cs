@@ -38,8 +38,7 @@ public class FormView : VerticalStackLayout
             form = form.Parent;
         }
         var formView = (FormView)form;
-        var fields = formView.GetVisualTreeDescendants().OfType<IValidatable>().ToList();
-        if (fields.All(field => field.IsValid))
+        if (formView.GetVisualTreeDescendants().OfType<IValidatable>().All(field => field.IsValid))
         {
             formView.SubmitCommand?.Execute(null);
         }
