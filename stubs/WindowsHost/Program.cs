@@ -1,6 +1,6 @@
 // Stand-in for MAUI's Windows platform, which can't run here. It starts the app from MauiProgram.CreateMauiApp(),
-// plays the dispatcher, the handlers of the app, its window and each page shown, alerts, Preferences, AppInfo,
-// Browser and Quit, and takes typed commands on stdin in place of a screen:
+// plays the dispatcher, the handlers of the app, its window and each page shown, alerts, Preferences, SecureStorage,
+// AppInfo, Browser and Quit, and takes typed commands on stdin in place of a screen:
 //   type NAME TEXT · click NAME · tap NAME · wait SECONDS · quit (as does the end of the input); NAME: an x:Name on the page
 // It prints [page] NAME, [alert] TITLE: MESSAGE, [browser] URL, [quit] when the app quits, and [error] for what it lets through.
 using System.Collections.Concurrent;
@@ -21,7 +21,9 @@ static class Host
     {
         SynchronizationContext.SetSynchronizationContext(Loop);
         DispatcherProvider.SetCurrent(Loop);
-        SetDefault(typeof(Preferences), "SetDefault", new HostPreferences(Environment.GetEnvironmentVariable("HOST_PREFERENCES") ?? "preferences.json"));
+        var preferences = Environment.GetEnvironmentVariable("HOST_PREFERENCES") ?? "preferences.json";
+        SetDefault(typeof(Preferences), "SetDefault", new HostPreferences(preferences));
+        SetDefault(typeof(SecureStorage), "SetDefault", new HostSecureStorage(preferences + ".secure"));
         SetDefault(typeof(AppInfo), "SetCurrent", new HostAppInfo());
         SetDefault(typeof(Browser), "SetDefault", new HostBrowser());
         Loop.Dispatch(Start);
@@ -217,6 +219,22 @@ class HostPreferences(string file) : IPreferences
         values.TryGetValue(key, out var value) ? (T)Convert.ChangeType(value, typeof(T), CultureInfo.InvariantCulture) : defaultValue;
 
     private void Save() => File.WriteAllText(file, JsonSerializer.Serialize(values));
+}
+
+// Secure storage, in a file of its own beside the preferences (FILE.secure).
+class HostSecureStorage(string file) : HostPreferences(file), ISecureStorage
+{
+    public Task<string> GetAsync(string key) => Task.FromResult(Get<string>(key, null, null));
+
+    public Task SetAsync(string key, string value)
+    {
+        Set(key, value, null);
+        return Task.CompletedTask;
+    }
+
+    public bool Remove(string key) => throw new NotSupportedException();
+
+    public void RemoveAll() => Clear(null);
 }
 
 class HostAppInfo : IAppInfo
