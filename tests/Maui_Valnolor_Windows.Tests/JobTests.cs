@@ -120,17 +120,25 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void Remember_me_logs_in_by_itself_at_the_next_start()
+    public void Remember_me_keeps_the_password_out_of_the_preferences_and_logs_in_by_itself_at_the_next_start()
     {
         Run(LogIn + "tap cb_remmeber\nclick btn_login\n");
+        Assert.DoesNotContain("secret", File.ReadAllText(Preferences));
         Assert.Contains("[page] MainPage", Run(""));
     }
 
     [Fact]
     public void A_higher_server_version_forces_the_update_opens_the_website_and_quits()
     {
-        var url = StartApi("--Msi:core:windows_version=1.0.1");
+        var url = StartApi("--Msi:core:windows_version=2.0");
         Assert.EndsWith($"[alert] Alert: A New Version is Available - Update Now!\n[browser] {url}\n[quit]\n", Run("", url));
+    }
+
+    [Fact]
+    public void An_unreachable_server_or_an_unreadable_version_leaves_the_LoginPage_up()
+    {
+        Assert.DoesNotContain("[error]", Run(LogIn + "click btn_login\n", "http://127.0.0.1:1/"));
+        Assert.DoesNotContain("[error]", Run("", StartApi("--Msi:core:windows_version=abc")));
     }
 
     [Fact]

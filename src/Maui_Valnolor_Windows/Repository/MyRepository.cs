@@ -9,14 +9,28 @@ public class MyRepository
 {
     public static readonly HttpClient Client = new() { BaseAddress = new Uri(Constants.ApiUrl) };
 
-    public Task<ReturnModel<MsiFileApiModel>> GetWireScokMsiInfo(string type)
+    public async Task<ReturnModel<MsiFileApiModel>> GetWireScokMsiInfo(string type)
     {
-        return Client.GetFromJsonAsync<ReturnModel<MsiFileApiModel>>($"api/msi/{type}");
+        try
+        {
+            return await Client.GetFromJsonAsync<ReturnModel<MsiFileApiModel>>($"api/msi/{type}");
+        }
+        catch (Exception)
+        {
+            return null;
+        }
     }
 
     public async Task<bool> UserLogin(LoginModel loginModel)
     {
-        using var response = await Client.PostAsJsonAsync("api/login", loginModel);
-        return response.IsSuccessStatusCode;
+        try
+        {
+            using var response = await Client.PostAsJsonAsync("api/login", loginModel);
+            return response.IsSuccessStatusCode;
+        }
+        catch (Exception)
+        {
+            return false;
+        }
     }
 }

@@ -43,7 +43,7 @@ public partial class LoginPage : ContentPage
         ReturnModel<MsiFileApiModel> msiFileApiModel = await CallWireSockMsiInfoApi();
         if (MauiUtils.IsWireSockInstalled())
         {
-            if (string.IsNullOrEmpty(msiFileApiModel.Data.version_code.ToString()))
+            if (string.IsNullOrEmpty(msiFileApiModel?.Data?.version_code.ToString()))
             {
                 ServerWireSockVersion = -1;
             }
@@ -57,15 +57,15 @@ public partial class LoginPage : ContentPage
     {
         MyRepository myRepository = new MyRepository();
         ReturnModel<MsiFileApiModel> msiFileApiModel = await myRepository.GetWireScokMsiInfo("core");
-        await IsClientUseUpdatedVersionOfValnolorApp(int.Parse(msiFileApiModel.Data.windows_version.Replace(".", "")));
+        await IsClientUseUpdatedVersionOfValnolorApp(msiFileApiModel?.Data?.windows_version);
         return msiFileApiModel;
     }
 
-    public static async Task IsClientUseUpdatedVersionOfValnolorApp(int ForceUpdatedVersion)
+    public static async Task IsClientUseUpdatedVersionOfValnolorApp(string ForceUpdatedVersion)
     {
         try
         {
-            if (int.Parse(AppInfo.VersionString.Replace(".", "")) < ForceUpdatedVersion)
+            if (AppInfo.Version < Version.Parse(ForceUpdatedVersion))
             {
                 await Shell.Current.DisplayAlert("Alert", "A New Version is Available - Update Now!", "Update");
                 await MauiUtils.OpenBrowser();
@@ -86,7 +86,7 @@ public partial class LoginPage : ContentPage
             
             
             
-            Process wiresockprocess = new Process();
+            using Process wiresockprocess = new Process();
             var process_start_info = new ProcessStartInfo();
             process_start_info.Arguments = "/silent";
             process_start_info.FileName = installerpath;
@@ -108,7 +108,7 @@ public partial class LoginPage : ContentPage
         {
             var installerpath = Path.Combine(Path.GetTempPath(), "wiresock-installer.exe");
             await MauiUtils.GetWiresockInstaller(installerpath);
-            Process.Start(new ProcessStartInfo { FileName = installerpath, UseShellExecute = true });
+            Process.Start(new ProcessStartInfo { FileName = installerpath, UseShellExecute = true })?.Dispose();
         }
         catch (Exception e)
         {
@@ -145,7 +145,7 @@ public partial class LoginPage : ContentPage
             var login = await myRepository.UserLogin(loginModel);
             if (login)
             {
-                SaveLoginIngoInPrefernces();
+                await SaveLoginIngoInPrefernces();
                 await Navigation.PushAsync(new MainPage());
             }
            
@@ -154,12 +154,13 @@ public partial class LoginPage : ContentPage
         }
     }
 
-    private void SaveLoginIngoInPrefernces()
+    private async Task SaveLoginIngoInPrefernces()
     {
         MauiUtils.SetSharedPreferences<string>(Constants.UserNameKey, et_email.Text);
+        Preferences.Default.Remove(Constants.PasswordKey);
         if (cb_remmeber.IsChecked)
         {
-            MauiUtils.SetSharedPreferences<string>(Constants.PasswordKey, et_password.Text);
+            await SecureStorage.Default.SetAsync(Constants.PasswordKey, et_password.Text);
             MauiUtils.SetSharedPreferences<string>(Constants.RemmberUserkey, "1");
         }
         else
@@ -175,7 +176,7 @@ public partial class LoginPage : ContentPage
             if (MauiUtils.GetSharedPreferences(Constants.RemmberUserkey) == "1")
             {
                 var username = MauiUtils.GetSharedPreferences(Constants.UserNameKey);
-                var password = MauiUtils.GetSharedPreferences(Constants.PasswordKey);
+                var password = await SecureStorage.Default.GetAsync(Constants.PasswordKey);
                 MyRepository myRepository = new MyRepository();
                 var login = await myRepository.UserLogin(new LoginModel
                 {
@@ -220,7 +221,10 @@ public partial class LoginPage : ContentPage
         {
             foreach (var process in Process.GetProcessesByName("WiresockConnect"))
             {
-                process.Kill();
+                using (process)
+                {
+                    process.Kill();
+                }
             }
         }
         catch (Exception ex)
