@@ -5,9 +5,9 @@ using Xunit;
 
 namespace Maui_Valnolor_Windows.Tests;
 
-// Each job started as a user starts the app: the host stand-in runs MauiProgram.CreateMauiApp() against the API
+// Each test starts the app as a user does: the host stand-in runs MauiProgram.CreateMauiApp() against the API
 // stand-in, and typed commands take the place of the screen.
-public class JobTests : IDisposable
+public class LoginPageTests : IDisposable
 {
     private const string LogIn = "type et_email user@example.com\ntype et_password secret\n";
     private const string InstallAlert = "[alert] Alert: Please Install Wiresock and then try again";
@@ -15,7 +15,7 @@ public class JobTests : IDisposable
     private readonly List<Process> processes = new();
     private readonly string api;
 
-    public JobTests() => api = StartApi();
+    public LoginPageTests() => api = StartApi();
 
     private string Preferences => Path.Combine(folder, "preferences.json");
 
